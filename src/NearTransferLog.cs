@@ -1,5 +1,4 @@
 using BGC.IO.Logging;
-using BGC.MonoBehaviours.UI;
 using Study;
 using BGC.Users;
 using LightJson;

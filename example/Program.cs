@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+
+/// <summary>
+/// Starts a scene and reads commands from standard input, one a line, printing the screen after
+/// each.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0)
+        {
+            Console.Error.WriteLine("usage: dotnet run --project example -- <scene> [options]");
+            return 2;
+        }
+        var host = new Host(Scene.Build(args[0], args.Skip(1).ToArray()));
+        Console.WriteLine(host.Screen());
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            string output = host.Execute(line);
+            if (output == null)
+            {
+                break;
+            }
+            Console.WriteLine("> " + line);
+            Console.WriteLine(output);
+        }
+        return 0;
+    }
+}

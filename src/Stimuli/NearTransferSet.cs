@@ -1,0 +1,10 @@
+namespace Stimuli
+{
+    public enum NearTransferSet
+    {
+        Animals,
+        FruitsAndVeggies,
+        Vehicles,
+        Audio
+    }
+}

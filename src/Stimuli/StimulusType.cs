@@ -1,0 +1,10 @@
+namespace Stimuli
+{
+    public enum StimulusType
+    {
+        Dog,
+        Monkey,
+        Mixed,
+        Letter
+    }
+}

@@ -1,0 +1,90 @@
+// Stand-in for the Unity engine's UI (UnityEngine.UI): graphics hold what they show, buttons
+// invoke their listeners when clicked while interactable, the raycaster finds the graphics under a
+// point. Nothing is drawn.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color { get; set; } = Color.white;
+
+        public bool raycastTarget { get; set; } = true;
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+    }
+
+    public class Text : Graphic
+    {
+        public string text { get; set; } = "";
+    }
+
+    public class Selectable : MonoBehaviour
+    {
+        private Image targetImage;
+
+        public bool interactable { get; set; } = true;
+
+        public Image image
+        {
+            get => targetImage ?? GetComponent<Image>();
+            set => targetImage = value;
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; private set; } = new ButtonClickedEvent();
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (interactable && enabled && gameObject.activeInHierarchy)
+            {
+                onClick.Invoke();
+            }
+        }
+    }
+
+    public class Canvas : MonoBehaviour { }
+
+    public class GraphicRaycaster : MonoBehaviour
+    {
+        /// <summary>
+        /// Adds the active raycast-target graphics below this one whose rect holds the point,
+        /// top-most (last drawn) first.
+        /// </summary>
+        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            IEnumerable<Graphic> hits = gameObject.GetComponentsInChildren<Graphic>()
+                .Where(g => g.enabled && g.raycastTarget && ((RectTransform)g.transform).Contains(eventData.position));
+            resultAppendList.AddRange(hits.Reverse().Select(g => new RaycastResult { gameObject = g.gameObject }));
+        }
+    }
+
+    public class HorizontalLayoutGroup : MonoBehaviour
+    {
+        public float spacing { get; set; }
+
+        /// <summary>
+        /// Places the active children side by side by their widths, centred on this object.
+        /// </summary>
+        internal void Arrange()
+        {
+            List<RectTransform> children = transform.Children.Where(c => c.gameObject.activeSelf).Cast<RectTransform>().ToList();
+            float x = -(children.Sum(c => c.sizeDelta.x) + spacing * (children.Count - 1)) / 2;
+            foreach (RectTransform child in children)
+            {
+                child.localPosition = new Vector3(x + child.sizeDelta.x / 2, 0, child.localPosition.z);
+                x += child.sizeDelta.x + spacing;
+            }
+        }
+    }
+}

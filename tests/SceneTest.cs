@@ -1,0 +1,30 @@
+using System.IO;
+using UnityEngine;
+
+// Scenes share the engine stand-in's one world, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts a scene through the example's own builders, with a data folder of its own.
+/// </summary>
+public abstract class SceneTest
+{
+    protected Host host;
+
+    protected Host Start(string scene, params string[] args)
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+        host = new Host(Scene.Build(scene, args));
+        return host;
+    }
+
+    protected string Run(params string[] commands)
+    {
+        string output = "";
+        foreach (string command in commands)
+        {
+            output = host.Execute(command);
+        }
+        return output;
+    }
+}
