@@ -1,8 +1,6 @@
-using System;
-using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
-using Stimuli;
 
 /// <summary>
 /// The near-transfer trial log. "trial &lt;block&gt; &lt;trial&gt; &lt;n-level&gt; &lt;correct&gt; &lt;stim type&gt; &lt;set&gt;
@@ -18,9 +16,7 @@ public class NearTransferScene : Scene
         switch (words[0])
         {
             case "trial":
-                log.LogNearTransferTrial(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), bool.Parse(words[4]),
-                    Enum.Parse<StimulusType>(words[5], true), Enum.Parse<NearTransferSet>(words[6], true), Enum.Parse<StimulusImage>(words[7], true),
-                    bool.Parse(words[8]), Number(words[9]), Number(words[10]), Number(words[11]));
+                Call(log, nameof(log.LogNearTransferTrial), words.Skip(1).ToArray());
                 return true;
             case "close":
                 log.CloseFile(true);
@@ -30,6 +26,4 @@ public class NearTransferScene : Scene
                 return false;
         }
     }
-
-    private static double Number(string word) => double.Parse(word, CultureInfo.InvariantCulture);
 }

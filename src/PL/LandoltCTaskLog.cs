@@ -1,5 +1,4 @@
 using System;
-using BGC.Debugging;
 using BGC.IO.Logging;
 using BGC.Users;
 using LightJson;
