@@ -122,13 +122,13 @@ public class LetterNumberSpanStats : MonoBehaviour
             .Replace("{H}", hits.ToString())
             .Replace("{M}", misses.ToString())
             .Replace("{N}", noResponses.ToString());
-        menuButton.GetComponentInChildren<Text>().text = configuration.FinishQuitButtonText;
-        playButton.GetComponentInChildren<Text>().text = configuration.FinishPlayButtonText;
         // Unlike the instruction screens, the finish screen shows both buttons, so the subject can
         // replay or continue.
         gameObject.SetActive(true);
         playButton.gameObject.SetActive(true);
         menuButton.gameObject.SetActive(true);
+        menuButton.GetComponentInChildren<Text>().text = configuration.FinishQuitButtonText;
+        playButton.GetComponentInChildren<Text>().text = configuration.FinishPlayButtonText;
     }
 
     /// <summary>
