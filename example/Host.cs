@@ -97,7 +97,10 @@ public class Host
         Image image = o.GetComponent<Image>();
         if (image != null && image.sprite != null && image.color.a > 0)
         {
+            Color c = image.color;
             shown.Append($" [{image.sprite.name}]");
+            shown.Append(c.r == 1 && c.g == 1 && c.b == 1 ? "" : c.r == 1 && c.g == 0 && c.b == 0 ? " <red>"
+                : c.r == 0 && c.g == 0 && c.b == 1 ? " <blue>" : $" <{c.r:0.##},{c.g:0.##},{c.b:0.##}>");
         }
         Button button = o.GetComponent<Button>();
         if (button != null)

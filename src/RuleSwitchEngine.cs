@@ -1,7 +1,7 @@
-using RALNOFEN.UI.Panels;
-using RALNOFEN.Utility;
-using RALNOFEN.Scripting;
-using RALNOFEN.StateMachine;
+using BGC.UI.Panels;
+using BGC.Utility;
+using BGC.Scripting;
+using BGC.StateMachine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -276,7 +276,7 @@ public partial class RuleSwitchEngine : ModePanel
     private void EntryStateEnter()
     {
         //Record the task's start time.
-        startTime = RALNOFEN.Utility.Epoch.Time;
+        startTime = BGC.Utility.Epoch.Time;
 
         Instructions();
         playButton.gameObject.SetActive(true);
@@ -315,7 +315,7 @@ public partial class RuleSwitchEngine : ModePanel
         taskPanel.SetActive(false);
         instructionsPanel.SetActive(true);
         playButton.gameObject.SetActive(true);
-        menuButton.GetComponentInChildren<TMP_Text>().text = "Quit";
+        menuButton.GetComponentInChildren<TMP_Text>(true).text = "Quit";
         title.gameObject.SetActive(true);
 
         switch(currentStage)
@@ -543,7 +543,7 @@ public partial class RuleSwitchEngine : ModePanel
     private void PreTaskStateEnter()
     {
         taskPanel.SetActive(true);
-        menuButton.GetComponentInChildren<TMP_Text>().text = "Quit";
+        menuButton.GetComponentInChildren<TMP_Text>(true).text = "Quit";
         title.gameObject.SetActive(false);
         typeIndicator.gameObject.SetActive(true);
         stim.gameObject.SetActive(true);
@@ -631,7 +631,7 @@ public partial class RuleSwitchEngine : ModePanel
         // presentationTime uses epoch time so that it can be subtracted from the epoch response
         // time in LogResponse. endTime and the stimulus hide time use Unity's Time.time for frame
         // checks.
-        presentationTime = RALNOFEN.Utility.Epoch.Time;
+        presentationTime = BGC.Utility.Epoch.Time;
         endTime = Time.time + taskTime;
         //Display the stim for one second, and then hide it
         timeToTurnOffStim = Time.time + stimDisplayTime;
@@ -646,7 +646,7 @@ public partial class RuleSwitchEngine : ModePanel
             if(currentStage == Stage.MixedAssessment)
             {
                 bool correct = false;
-                double responseTime = RALNOFEN.Utility.Epoch.Time;
+                double responseTime = BGC.Utility.Epoch.Time;
                 double reactionTime = responseTime - presentationTime;
                 (ProblemType problemType, StimShape problemShape, StimColor problemColor) = trials[currentTrialIndex];
 

@@ -1,4 +1,5 @@
-// Stand-in for the TextMeshPro UI text package (TMPro): text that holds what it shows.
+// Stand-in for the TextMeshPro UI text package (TMPro): text that holds what it shows, and a
+// dropdown.
 using UnityEngine.UI;
 
 namespace TMPro
@@ -7,4 +8,6 @@ namespace TMPro
     {
         public string text { get; set; } = "";
     }
+
+    public class TMP_Dropdown : Selectable { }
 }

@@ -90,7 +90,9 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time { get; internal set; }
+        public static float time => (float)timeAsDouble;
+
+        public static double timeAsDouble { get; internal set; }
 
         public static float deltaTime { get; internal set; }
     }

@@ -42,7 +42,7 @@ namespace UnityEngine
             objects.Clear();
             pendingDestroy.Clear();
             routines.Clear();
-            Time.time = 0f;
+            Time.timeAsDouble = 0;
             Time.deltaTime = 0f;
         }
 
@@ -84,7 +84,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.deltaTime = FrameTime;
-            Time.time += FrameTime;
+            Time.timeAsDouble = Math.Round(Time.timeAsDouble + FrameTime, 6);
 
             List<MonoBehaviour> scripts = Running().ToList();
             foreach (MonoBehaviour script in scripts.Where(s => !s.started))

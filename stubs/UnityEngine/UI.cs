@@ -53,6 +53,11 @@ namespace UnityEngine.UI
         }
     }
 
+    public class Slider : Selectable
+    {
+        public float value { get; set; }
+    }
+
     public class Canvas : MonoBehaviour { }
 
     public class GraphicRaycaster : MonoBehaviour

@@ -12,7 +12,7 @@ namespace BGC.Utility
         /// Seconds since 1970: the wall clock at start plus the frame loop's time, so logged times
         /// follow the simulated clock.
         /// </summary>
-        public static double Time => startSeconds + UnityEngine.Time.time;
+        public static double Time => startSeconds + UnityEngine.Time.timeAsDouble;
     }
 
     public static class EnumUtility

@@ -1,0 +1,24 @@
+using BGC.Parameters;
+
+namespace Stimuli
+{
+    /// <summary>
+    /// The settings of a rule switch stage: the stimuli, the time the rule shows before each
+    /// stimulus, and which single-rule block the assessment starts with.
+    /// </summary>
+    [PropertyChoiceTitle("Rule Switch", "RuleSwitch")]
+    [EnumDropdownDisplay("StimType", "Stimulus Type", 0, "StimTypeChoices")]
+    [DoubleFieldDisplay("PreTaskTime", "Pre-Task Time", 0.5d, 0d, 10d, "s")]
+    [EnumDropdownDisplay("FirstAssessment", "First Assessment", 1, "FirstAssessmentChoices")]
+    public class RuleSwitchStageInfo : CommonPropertyGroup
+    {
+        [DisplayInputField("StimType")]
+        public RuleSwitchEngine.StimType StimType { get; set; }
+
+        [DisplayInputField("PreTaskTime")]
+        public double PreTaskTime { get; set; }
+
+        [DisplayInputField("FirstAssessment")]
+        public RuleSwitchEngine.FirstAssessment FirstAssessment { get; set; }
+    }
+}
