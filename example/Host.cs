@@ -65,12 +65,12 @@ public class Host
     }
 
     /// <summary>
-    /// Each active object that shows something, in hierarchy order.
+    /// Each active object on a canvas that shows something, in hierarchy order.
     /// </summary>
     public string Screen()
     {
         var screen = new StringBuilder();
-        foreach (GameObject o in EngineLoop.Hierarchy.Where(o => o.activeInHierarchy))
+        foreach (GameObject o in EngineLoop.Hierarchy.Where(o => o.activeInHierarchy && o.GetComponentInParent<Canvas>() != null))
         {
             string shown = Describe(o);
             if (shown.Length > 0)
@@ -111,11 +111,12 @@ public class Host
     }
 
     /// <summary>
-    /// The n-th active object of that name, counted from 1 in hierarchy order.
+    /// The n-th active object of that name (or a clone of it), counted from 1 in hierarchy order.
     /// </summary>
     private static GameObject Find(string name, int n, StringBuilder output)
     {
-        GameObject found = EngineLoop.Hierarchy.Where(o => o.activeInHierarchy && o.name == name).Skip(n - 1).FirstOrDefault();
+        GameObject found = EngineLoop.Hierarchy.Where(o => o.activeInHierarchy && (o.name == name || o.name == name + "(Clone)"))
+            .Skip(n - 1).FirstOrDefault();
         if (found == null)
         {
             output.AppendLine($"No active object named {name} ({n}).");

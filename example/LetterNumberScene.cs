@@ -32,13 +32,6 @@ public class LetterNumberScene : Scene
         canvas.SetActive(true);
     }
 
-    private static Button LabelledButton(string name, Transform parent)
-    {
-        GameObject button = Node(name, parent);
-        button.AddComponent<Image>();
-        Node("Label", button.transform).AddComponent<Text>();
-        return button.AddComponent<Button>();
-    }
 
     public override bool Handle(string[] words, StringBuilder output)
     {

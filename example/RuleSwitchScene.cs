@@ -28,8 +28,8 @@ public class RuleSwitchScene : Scene
         {
             panel.SetActive(false);
         }
-        Button play = LabelledButton<Text>("Play", canvas.transform);
-        Button menu = LabelledButton<TMP_Text>("Menu", canvas.transform);
+        Button play = LabelledButton("Play", canvas.transform);
+        Button menu = LabelledButton("Menu", canvas.transform, "", true);
         menu.gameObject.AddComponent<QuitAssessmentButton>();
 
         Wire(engine,
@@ -44,8 +44,8 @@ public class RuleSwitchScene : Scene
             ("instructionsText", Node("Instructions", instructions.transform).AddComponent<TMP_Text>()),
             ("playButton", play),
             ("menuButton", menu),
-            ("leftButton", LabelledButton<Text>("Left", task.transform)),
-            ("rightButton", LabelledButton<Text>("Right", task.transform)),
+            ("leftButton", LabelledButton("Left", task.transform)),
+            ("rightButton", LabelledButton("Right", task.transform)),
             ("feedbackImage", Node("Feedback", feedback.transform).AddComponent<Image>()));
         foreach (string sprite in new[] { "redCircle", "blueCircle", "redSquare", "blueSquare", "circleOutline", "squareOutline",
             "catSprite", "dogSprite", "feedbackHappy", "feedbackSad", "buttonsOriginalSprite", "buttonsSquareSprite", "buttonsCircleSprite" })
@@ -59,13 +59,5 @@ public class RuleSwitchScene : Scene
             FirstAssessment = options.Contains("shapesfirst") ? RuleSwitchEngine.FirstAssessment.Shapes : RuleSwitchEngine.FirstAssessment.Colors
         }, new GlobalRuntimeContext());
         canvas.SetActive(true);
-    }
-
-    private static Button LabelledButton<TLabel>(string name, Transform parent) where TLabel : Component, new()
-    {
-        GameObject button = Node(name, parent);
-        button.AddComponent<Image>();
-        Node("Label", button.transform).AddComponent<TLabel>();
-        return button.AddComponent<Button>();
     }
 }

@@ -1,19 +1,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using I18nTMP;
 using BGC.Scripting;
 using BGC.StateMachine;
 using BGC.UI.Panels;
 using BGC.Utility;
-using BGC.Localization;
 using Stimuli;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Zenject;
 /// <summary>
 /// Class <c>D2Engine</c> serves as the master for all the activities in the D2 task. This includes the initialization of the dynamic
 /// UI components in the task and managing the various states that make up the task. Each state represents a procedure that the participant

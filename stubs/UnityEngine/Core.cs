@@ -79,6 +79,27 @@ namespace UnityEngine
         public Sprite(string name) => this.name = name;
     }
 
+    public class Font : Object
+    {
+        public Font(string name) => this.name = name;
+    }
+
+    public class AnimationClip : Object
+    {
+        public AnimationClip(string name, float length)
+        {
+            this.name = name;
+            this.length = length;
+        }
+
+        public float length { get; }
+    }
+
+    public enum TextAnchor
+    {
+        MiddleCenter
+    }
+
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 

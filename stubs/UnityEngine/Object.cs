@@ -69,6 +69,8 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
+        public GameObject gameObject => this;
+
         public GameObject(string name = "New Game Object") : this(name, new RectTransform()) { }
 
         internal GameObject(string name, Transform transform)

@@ -23,6 +23,14 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text { get; set; } = "";
+
+        public Font font { get; set; }
+
+        public int fontSize { get; set; } = 14;
+
+        public bool resizeTextForBestFit { get; set; }
+
+        public int resizeTextMaxSize { get; set; } = 40;
     }
 
     public class Selectable : MonoBehaviour
@@ -77,6 +85,8 @@ namespace UnityEngine.UI
     public class HorizontalLayoutGroup : MonoBehaviour
     {
         public float spacing { get; set; }
+
+        public TextAnchor childAlignment { get; set; }
 
         /// <summary>
         /// Places the active children side by side by their widths, centred on this object.

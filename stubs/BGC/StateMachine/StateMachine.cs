@@ -36,13 +36,18 @@ namespace BGC.StateMachine
     }
 
     /// <summary>
-    /// Holds for the trigger being fired.
+    /// Holds for its trigger being fired, or for a bool having its value.
     /// </summary>
     public class TransitionCondition
     {
         internal readonly object Trigger;
+        internal readonly Func<bool> Holds;
 
-        internal TransitionCondition(object trigger) => Trigger = trigger;
+        internal TransitionCondition(object trigger, Func<bool> holds)
+        {
+            Trigger = trigger;
+            Holds = holds;
+        }
     }
 
     public class StateMachine<TBool, TTrigger> where TBool : Enum where TTrigger : Enum
@@ -55,6 +60,7 @@ namespace BGC.StateMachine
 
         private readonly bool verbose;
         private readonly List<Transition> transitions = new List<Transition>();
+        private readonly Dictionary<TBool, bool> bools = new Dictionary<TBool, bool>();
         private State entryState;
 
         public State CurrentState { get; private set; }
@@ -68,20 +74,25 @@ namespace BGC.StateMachine
         public void AddTransition(State from, State to, params TransitionCondition[] conditions) =>
             transitions.Add(new Transition { From = from, To = to, Conditions = conditions });
 
-        public TransitionCondition CreateTriggerCondition(TTrigger trigger) => new TransitionCondition(trigger);
+        public TransitionCondition CreateTriggerCondition(TTrigger trigger) => new TransitionCondition(trigger, () => true);
+
+        public TransitionCondition CreateBoolCondition(TBool key, bool value) =>
+            new TransitionCondition(null, () => bools.TryGetValue(key, out bool set) && set == value);
+
+        public void SetBool(TBool key, bool value) => bools[key] = value;
 
         public void Start() => Enter(entryState);
 
         public void Update() => CurrentState?.OnUpdate();
 
         /// <summary>
-        /// Takes the first transition out of the current state that the trigger satisfies; a
-        /// transition to the same state runs its exit and enter again.
+        /// Takes the first transition out of the current state whose trigger this is and whose bools
+        /// hold; a transition to the same state runs its exit and enter again.
         /// </summary>
         public void ActivateTriggerImmediate(TTrigger trigger)
         {
             Transition transition = transitions.FirstOrDefault(t => t.From == CurrentState &&
-                t.Conditions.All(c => Equals(c.Trigger, trigger)));
+                t.Conditions.All(c => (c.Trigger == null || Equals(c.Trigger, trigger)) && c.Holds()));
             if (transition == null)
             {
                 if (verbose)

@@ -95,7 +95,7 @@ namespace BGC.IO.Logging
             {
                 header.Add(pair.Key, pair.Value);
             }
-            writer = new StreamWriter(FilePath);
+            writer = new StreamWriter(FilePath) { AutoFlush = true };
             writer.WriteLine(header.ToString(false));
             return writer;
         }
