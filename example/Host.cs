@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using BGC.UI.Dialogs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -47,6 +48,26 @@ public class Host
                     output.AppendLine("Nothing took the tap.");
                 }
                 break;
+            case "type":
+                InputField field = Find(words[1], 1, output)?.GetComponent<InputField>();
+                if (field != null)
+                {
+                    field.text = string.Join(" ", words.Skip(2));
+                }
+                break;
+            case "choose":
+                Dropdown dropdown = Find(words[1], 1, output)?.GetComponent<Dropdown>();
+                if (dropdown != null)
+                {
+                    dropdown.value = int.Parse(words[2]);
+                }
+                break;
+            case "answer":
+                if (ModalDialog.IsOpen)
+                {
+                    ModalDialog.Answer(Enum.Parse<ModalDialog.Response>(words[1], true));
+                }
+                break;
             case "wait":
                 frames = Math.Max(1, (int)Math.Round(double.Parse(words[1], CultureInfo.InvariantCulture) / EngineLoop.FrameTime));
                 break;
@@ -83,6 +104,10 @@ public class Host
                 screen.AppendLine(new string(' ', 2 * depth) + o.name + shown);
             }
         }
+        if (ModalDialog.IsOpen)
+        {
+            screen.AppendLine($"Dialog \"{ModalDialog.Title}\": \"{ModalDialog.Text.Replace("\n", "\\n")}\" [{string.Join(" | ", ModalDialog.Buttons)}]");
+        }
         return screen.ToString();
     }
 
@@ -101,6 +126,16 @@ public class Host
             shown.Append($" [{image.sprite.name}]");
             shown.Append(c.r == 1 && c.g == 1 && c.b == 1 ? "" : c.r == 1 && c.g == 0 && c.b == 0 ? " <red>"
                 : c.r == 0 && c.g == 0 && c.b == 1 ? " <blue>" : $" <{c.r:0.##},{c.g:0.##},{c.b:0.##}>");
+        }
+        InputField field = o.GetComponent<InputField>();
+        if (field != null)
+        {
+            shown.Append($" [input \"{field.text}\"]");
+        }
+        Dropdown dropdown = o.GetComponent<Dropdown>();
+        if (dropdown != null)
+        {
+            shown.Append($" [choice {string.Join(" | ", dropdown.options.Select((option, i) => (i == dropdown.value ? "*" : "") + option.text))}]");
         }
         Button button = o.GetComponent<Button>();
         if (button != null)

@@ -117,13 +117,13 @@ public class PodCalibrationPanel : SubFrame {
         calibrationToneStim = new PodCalibrationTone();
         calibrationToneStim.ApplyToTargetInterval = true;
         calibrationToneStim.TransformCollection = new TransformCollection();
-        calibrationToneStim.TransformCollection.Transforms = new List<Transforms.TransformBase>();
+        calibrationToneStim.TransformCollection.Transforms = new List<TransformBase>();
         calibrationToneSound = calibrationToneStim.ConstructSound();
 
         calibrationBandStim = new PodCalibrationBand();
         calibrationBandStim.ApplyToTargetInterval = true;
         calibrationBandStim.TransformCollection = new TransformCollection();
-        calibrationBandStim.TransformCollection.Transforms = new List<Transforms.TransformBase>();
+        calibrationBandStim.TransformCollection.Transforms = new List<TransformBase>();
         calibrationBandSound = calibrationBandStim.ConstructSound();
 
         cancelButton.onClick.AddListener(CancelButtonPressed);

@@ -61,6 +61,32 @@ namespace UnityEngine.UI
         }
     }
 
+    public class Dropdown : Selectable
+    {
+        public class OptionData
+        {
+            public OptionData(string text) => this.text = text;
+
+            public string text { get; set; }
+        }
+
+        public List<OptionData> options { get; } = new List<OptionData>();
+
+        public int value { get; set; }
+
+        public void ClearOptions() => options.Clear();
+
+        /// <summary>
+        /// Nothing is drawn, so there is nothing to refresh.
+        /// </summary>
+        public void RefreshShownValue() { }
+    }
+
+    public class InputField : Selectable
+    {
+        public string text { get; set; } = "";
+    }
+
     public class Slider : Selectable
     {
         public float value { get; set; }

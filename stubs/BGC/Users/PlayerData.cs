@@ -45,6 +45,8 @@ namespace BGC.Users
 
         public void SetString(string key, string value) => values[key] = value;
 
+        public bool GetBool(string key, bool defaultValue) => HasKey(key) ? (bool)values[key] : defaultValue;
+
         public void Save()
         {
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Path));
