@@ -14,9 +14,7 @@ public class CalibrationScene : Scene
 
     public CalibrationScene()
     {
-        GameObject canvas = Node("Canvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<GraphicRaycaster>();
+        GameObject canvas = CanvasNode();
         GameObject frame = Node("CalibrationPanel", canvas.transform);
         panel = frame.AddComponent<PodCalibrationPanel>();
         Text instructions = Node("Instructions", frame.transform).AddComponent<Text>();

@@ -16,9 +16,7 @@ public class D2Scene : Scene
 {
     public D2Scene(string[] options)
     {
-        GameObject canvas = Node("Canvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<GraphicRaycaster>();
+        GameObject canvas = CanvasNode();
         canvas.transform.position = new Vector3(Screen.width / 2, Screen.height / 2);
         GameObject panel = Node("D2Panel", canvas.transform);
         var engine = panel.AddComponent<D2Engine>();

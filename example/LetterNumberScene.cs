@@ -15,9 +15,7 @@ public class LetterNumberScene : Scene
 
     public LetterNumberScene(string[] options)
     {
-        GameObject canvas = Node("Canvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<GraphicRaycaster>();
+        GameObject canvas = CanvasNode();
         var engine = Node("LetterNumberSpanEngine", canvas.transform).AddComponent<LetterNumberSpanEngine>();
         GameObject stats = Node("StatsPanel", canvas.transform);
         panel = stats.AddComponent<LetterNumberSpanStats>();

@@ -15,9 +15,7 @@ public class QuitScene : Scene
 
     public QuitScene()
     {
-        GameObject canvas = Node("Canvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<GraphicRaycaster>();
+        GameObject canvas = CanvasNode();
         GameObject quit = Node("QuitButton", canvas.transform);
         quit.AddComponent<Image>();
         button = quit.AddComponent<Button>();

@@ -14,9 +14,7 @@ public class RuleSwitchScene : Scene
 {
     public RuleSwitchScene(string[] options)
     {
-        GameObject canvas = Node("Canvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<GraphicRaycaster>();
+        GameObject canvas = CanvasNode();
         var engine = Node("RuleSwitchEngine", canvas.transform).AddComponent<RuleSwitchEngine>();
 
         GameObject instructions = Node("InstructionsPanel", canvas.transform);

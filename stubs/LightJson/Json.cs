@@ -24,8 +24,6 @@ namespace LightJson
         public static implicit operator JsonValue(JsonObject value) => new JsonValue(value);
         public static implicit operator JsonValue(JsonArray value) => new JsonValue(value);
 
-        public override string ToString() => ToString(false);
-
         /// <summary>
         /// The value as JSON text; NaN and infinities, which JSON cannot hold, are written as null.
         /// </summary>
@@ -89,8 +87,6 @@ namespace LightJson
 
         public string ToString(bool pretty) => ((JsonValue)this).ToString(pretty);
 
-        public override string ToString() => ToString(false);
-
         public IEnumerator<KeyValuePair<string, JsonValue>> GetEnumerator() => properties.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -107,10 +103,6 @@ namespace LightJson
             items.Add(value);
             return this;
         }
-
-        public string ToString(bool pretty) => ((JsonValue)this).ToString(pretty);
-
-        public override string ToString() => ToString(false);
 
         public IEnumerator<JsonValue> GetEnumerator() => items.GetEnumerator();
 

@@ -112,13 +112,13 @@ namespace UnityEngine
                     obj.destroyed = true;
                     continue;
                 }
-                gameObject.transform.SetParent(null, false);
                 foreach (GameObject o in gameObject.SelfAndDescendants())
                 {
                     o.destroyed = true;
                     o.components.ForEach(c => c.destroyed = true);
                     objects.Remove(o);
                 }
+                gameObject.transform.SetParent(null, false);
             }
             pendingDestroy.Clear();
         }

@@ -7,9 +7,7 @@ using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-
-    public interface IPointerClickHandler : IEventSystemHandler
+    public interface IPointerClickHandler
     {
         void OnPointerClick(PointerEventData eventData);
     }
@@ -28,7 +26,7 @@ namespace UnityEngine.EventSystems
             {
                 raycaster.Raycast(eventData, results);
             }
-            IPointerClickHandler handler = results.Select(r => r.gameObject.GetComponentInParent<IPointerClickHandler>()).FirstOrDefault(h => h != null);
+            IPointerClickHandler handler = results.Count == 0 ? null : results[0].gameObject.GetComponentInParent<IPointerClickHandler>();
             handler?.OnPointerClick(eventData);
             return handler != null;
         }

@@ -56,8 +56,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
 
         public override int GetHashCode() => base.GetHashCode();
-
-        public override string ToString() => name;
     }
 
     public sealed class GameObject : Object
@@ -178,17 +176,11 @@ namespace UnityEngine
 
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-
-        public bool CompareTag(string other) => gameObject.CompareTag(other);
 
         /// <summary>
         /// After a clone: fields that point into the original tree point at the clones, and events

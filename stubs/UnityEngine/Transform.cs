@@ -24,10 +24,6 @@ namespace UnityEngine
 
         internal IReadOnlyList<Transform> Children => children;
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public Vector3 position
         {
             get => parentTransform is null ? localPosition : parentTransform.position + localPosition;

@@ -35,15 +35,9 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        private Image targetImage;
-
         public bool interactable { get; set; } = true;
 
-        public Image image
-        {
-            get => targetImage ?? GetComponent<Image>();
-            set => targetImage = value;
-        }
+        public Image image => GetComponent<Image>();
     }
 
     public class Button : Selectable, IPointerClickHandler

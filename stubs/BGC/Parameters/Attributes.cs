@@ -19,16 +19,12 @@ namespace BGC.Parameters
         Sequential
     }
 
+    /// <summary>
+    /// A choice of an enum dropdown: the value stored and the name shown.
+    /// </summary>
     public class ValueNamePair
     {
-        public int Value { get; }
-        public string Name { get; }
-
-        public ValueNamePair(int value, string name)
-        {
-            Value = value;
-            Name = name;
-        }
+        public ValueNamePair(int value, string name) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

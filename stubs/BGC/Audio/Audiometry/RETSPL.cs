@@ -1,7 +1,6 @@
 // Toolkit replacement (BGC.Audio.Audiometry): reference equivalent threshold sound pressure levels
 // of a headphone, the dB SPL that 0 dB HL stands for at each frequency.
 using System;
-using System.Linq;
 
 namespace BGC.Audio.Audiometry
 {
