@@ -34,7 +34,8 @@ namespace BGC.Audio.Audiometry
     {
         /// <summary>
         /// The DD450 circumaural audiometric headphones' reference levels (dB SPL re 20 µPa), from
-        /// 125 Hz to 16 kHz as published for the transducer.
+        /// 125 Hz to 16 kHz: approximate figures, to be checked against the transducer's published
+        /// table.
         /// </summary>
         private static readonly RETSPL dd450 = new RETSPL(
             new[] { 125.0, 250.0, 500.0, 750.0, 1000.0, 1500.0, 2000.0, 3000.0, 4000.0, 6000.0, 8000.0, 9000.0, 10000.0, 11200.0, 12500.0, 14000.0, 16000.0 },
