@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -25,7 +24,7 @@ public class D2EngineTests : SceneTest
 
     private static string Message(string screen) => Regex.Match(screen, "PracticeMessage \"([^\"]*)\"").Groups[1].Value;
 
-    private string[][] Log(string name) => File.ReadAllLines(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "logs"), name + "_*").Single())
+    private string[][] Log(string name) => LogLines(name)
         .Skip(1).Select(l => l.Split('|')).ToArray();
 
     /// <summary>

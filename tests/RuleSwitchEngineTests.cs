@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using UnityEngine;
 using Xunit;
 
 public class RuleSwitchEngineTests : SceneTest
@@ -53,7 +51,7 @@ public class RuleSwitchEngineTests : SceneTest
         throw new InvalidOperationException("The task did not end.");
     }
 
-    private string[] Log(string name) => File.ReadAllLines(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "logs"), name + "_*").Single());
+    private string[] Log(string name) => LogLines(name);
 
     [Fact]
     public void TheTaskRunsToDoneScoringAndLoggingEveryAssessmentTrial()

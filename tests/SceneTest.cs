@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 // Scenes share the engine stand-in's one world, so tests run one at a time.
@@ -17,6 +18,12 @@ public abstract class SceneTest
         host = new Host(Scene.Build(scene, args));
         return host;
     }
+
+    /// <summary>
+    /// The lines of the one log of that name in the data folder.
+    /// </summary>
+    protected static string[] LogLines(string name) =>
+        File.ReadAllLines(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "logs"), name + "_*").Single());
 
     protected string Run(params string[] commands)
     {
