@@ -9,7 +9,7 @@ using Stimuli.PL.LandoltC;
 
 /// <summary>
 /// A Landolt C task as the settings system makes it. "select &lt;property&gt; &lt;type&gt;" chooses a listed
-/// type for a property, "set &lt;property|task&gt; &lt;field&gt; &lt;value&gt;" sets a field of a group, "phase
+/// type for a property, "set &lt;property|task&gt; &lt;field&gt; &lt;value&gt;" sets a field of a group where the settings take the value, "phase
 /// &lt;phase&gt;" starts a generation phase and "read" prints every value the task hands out.
 /// </summary>
 public class LandoltCScene : Scene
@@ -29,9 +29,11 @@ public class LandoltCScene : Scene
                 return true;
             case "set":
                 var group = words[1] == "task" ? task : typeof(LandoltCTask).GetProperty(words[1])?.GetValue(task) as PropertyGroup;
-                output.AppendLine(group != null && group.SetField(words[2], words[3])
-                    ? $"{words[1]}.{words[2]} = {words[3]}"
-                    : $"No field {words[2]} in {words[1]}");
+                bool known = group != null && group.GetType().GetProperties()
+                    .Any(p => p.GetCustomAttribute<DisplayInputFieldAttribute>()?.FieldName == words[2]);
+                output.AppendLine(!known ? $"No field {words[2]} in {words[1]}"
+                    : group.SetField(words[2], words[3]) ? $"{words[1]}.{words[2]} = {words[3]}"
+                    : $"{words[3]} is not taken for {words[1]}.{words[2]}");
                 return true;
             case "phase":
                 task.InitiatePhase(Enum.Parse<GenerationPhase>(words[1], true));

@@ -19,7 +19,16 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            string output = host.Execute(line);
+            string output;
+            try
+            {
+                output = host.Execute(line);
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+            {
+                // The command's words can't be read: say so, and read the next command.
+                output = $"Error: {e.Message}{Environment.NewLine}{host.Screen()}";
+            }
             if (output == null)
             {
                 break;

@@ -37,6 +37,27 @@ public class LandoltCTaskTests : SceneTest
     }
 
     [Fact]
+    public void TheSettingsRefuseValuesOutsideTheRangeTheChoicesOrTheType()
+    {
+        var task = new LandoltCTask();
+        Assert.True(task.Choose(nameof(task.QuadResponseScheme), typeof(ControlledQuadResponseScheme)));
+        var response = (ControlledQuadResponseScheme)task.QuadResponseScheme;
+        Assert.False(response.SetField("BaseValue", "9"));
+        Assert.True(response.SetField("BaseValue", "2"));
+        Assert.Equal(2, ((ILandoltCTask)task).GetResponse);
+
+        Assert.False(task.SetField("FixationType", "99"));
+        Assert.False(task.SetField("ResponseType", "7"));
+        Assert.True(task.SetField("FixationType", "Point"));
+        Assert.Equal(FixationType.Point, task.FixationType);
+
+        var contrast = (PropertyGroup)task.StimulusContrast;
+        Assert.False(contrast.SetField("Value", "5"));
+        Assert.False(contrast.SetField("Value", "abc"));
+        Assert.Equal(1, ((ILandoltCTask)task).StimulusContrast);
+    }
+
+    [Fact]
     public void AttributesOnADerivedClassSetWhatItsBaseDeclares()
     {
         var size = new RovingStimulusSize();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BGC.Parameters;
 
 namespace Stimuli
@@ -11,5 +12,13 @@ namespace Stimuli
     {
         [DisplayInputField("StimSet")]
         public StimSet StimSet { get; set; }
+
+        public static List<ValueNamePair> StimSetChoices()
+            => new List<ValueNamePair>()
+            {
+                new ValueNamePair((int)StimSet.Animals, StimSet.Animals.ToString()),
+                new ValueNamePair((int)StimSet.MonkeysOnly, "Monkeys Only"),
+                new ValueNamePair((int)StimSet.Letters, StimSet.Letters.ToString())
+            };
     }
 }

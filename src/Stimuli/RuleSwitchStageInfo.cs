@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BGC.Parameters;
 
 namespace Stimuli
@@ -20,5 +21,19 @@ namespace Stimuli
 
         [DisplayInputField("FirstAssessment")]
         public RuleSwitchEngine.FirstAssessment FirstAssessment { get; set; }
+
+        public static List<ValueNamePair> StimTypeChoices()
+            => new List<ValueNamePair>()
+            {
+                new ValueNamePair((int)RuleSwitchEngine.StimType.Shapes, RuleSwitchEngine.StimType.Shapes.ToString()),
+                new ValueNamePair((int)RuleSwitchEngine.StimType.CatsAndDogs, "Cats And Dogs")
+            };
+
+        public static List<ValueNamePair> FirstAssessmentChoices()
+            => new List<ValueNamePair>()
+            {
+                new ValueNamePair((int)RuleSwitchEngine.FirstAssessment.Shapes, RuleSwitchEngine.FirstAssessment.Shapes.ToString()),
+                new ValueNamePair((int)RuleSwitchEngine.FirstAssessment.Colors, RuleSwitchEngine.FirstAssessment.Colors.ToString())
+            };
     }
 }

@@ -24,7 +24,14 @@ namespace BGC.Parameters
     /// </summary>
     public class ValueNamePair
     {
-        public ValueNamePair(int value, string name) { }
+        public int Value { get; }
+        public string Name { get; }
+
+        public ValueNamePair(int value, string name)
+        {
+            Value = value;
+            Name = name;
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -71,10 +78,15 @@ namespace BGC.Parameters
         }
     }
 
+    /// <summary>
+    /// A dropdown whose choices are the pairs that the group's static method of that name returns.
+    /// </summary>
     public sealed class EnumDropdownDisplayAttribute : FieldDisplayAttribute
     {
+        public string ChoiceListMethodName { get; }
+
         public EnumDropdownDisplayAttribute(string fieldName, string displayTitle, int initialValue, string choiceListMethodName)
-            : base(fieldName, displayTitle, initialValue) { }
+            : base(fieldName, displayTitle, initialValue) => ChoiceListMethodName = choiceListMethodName;
     }
 
     public sealed class BoolDisplayAttribute : FieldDisplayAttribute
@@ -85,14 +97,28 @@ namespace BGC.Parameters
 
     public sealed class IntFieldDisplayAttribute : FieldDisplayAttribute
     {
+        public int Minimum { get; }
+        public int Maximum { get; }
+
         public IntFieldDisplayAttribute(string fieldName, string displayTitle, int initialValue, int minimum, int maximum, string postfix)
-            : base(fieldName, displayTitle, initialValue) { }
+            : base(fieldName, displayTitle, initialValue)
+        {
+            Minimum = minimum;
+            Maximum = maximum;
+        }
     }
 
     public sealed class DoubleFieldDisplayAttribute : FieldDisplayAttribute
     {
+        public double Minimum { get; }
+        public double Maximum { get; }
+
         public DoubleFieldDisplayAttribute(string fieldName, string displayTitle, double initialValue, double minimum, double maximum, string postfix)
-            : base(fieldName, displayTitle, initialValue) { }
+            : base(fieldName, displayTitle, initialValue)
+        {
+            Minimum = minimum;
+            Maximum = maximum;
+        }
     }
 
     public sealed class StringFieldDisplayAttribute : FieldDisplayAttribute

@@ -74,18 +74,55 @@ namespace BGC.Parameters
         }
 
         /// <summary>
-        /// Sets the field from its text, as the settings menu does; false when there is no such
-        /// field.
+        /// Sets the field from its text, as the settings menu does. False, and the field keeps its
+        /// value, when there is no such field, or when the text does not read as the field's type
+        /// (an enum by name or number), lies outside its attribute's range or is not one of the
+        /// pairs that its dropdown's choice-list method returns (where the group has no method of
+        /// that name, not one of the enum's values).
         /// </summary>
         public bool SetField(string fieldName, string text)
         {
             PropertyInfo property = Field(fieldName);
-            Type type = property?.PropertyType;
-            object value = type == null ? null
-                : type.IsEnum ? Enum.Parse(type, text, true)
-                : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-            property?.SetValue(this, value);
-            return property != null;
+            FieldDisplayAttribute display = Lineage().SelectMany(t => t.GetCustomAttributes<FieldDisplayAttribute>(false))
+                .LastOrDefault(d => d.FieldName == fieldName);
+            if (property == null || !TryRead(text, property.PropertyType, out object value) || !Allows(display, value))
+            {
+                return false;
+            }
+            property.SetValue(this, value);
+            return true;
+        }
+
+        private bool Allows(FieldDisplayAttribute display, object value)
+        {
+            switch (display)
+            {
+                case IntFieldDisplayAttribute range:
+                    return Convert.ToInt32(value) >= range.Minimum && Convert.ToInt32(value) <= range.Maximum;
+                case DoubleFieldDisplayAttribute range:
+                    return Convert.ToDouble(value) >= range.Minimum && Convert.ToDouble(value) <= range.Maximum;
+                case EnumDropdownDisplayAttribute dropdown:
+                    MethodInfo choices = GetType().GetMethod(dropdown.ChoiceListMethodName,
+                        BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+                    return choices == null ? Enum.IsDefined(value.GetType(), value)
+                        : ((IEnumerable<ValueNamePair>)choices.Invoke(null, null)).Any(pair => pair.Value == Convert.ToInt32(value));
+                default:
+                    return true;
+            }
+        }
+
+        private static bool TryRead(string text, Type type, out object value)
+        {
+            try
+            {
+                value = type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+                return true;
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+            {
+                value = null;
+                return false;
+            }
         }
 
         private IEnumerable<Type> Lineage()
