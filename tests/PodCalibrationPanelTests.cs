@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using BGC.Audio.Audiometry;
+using UnityEngine;
 using Xunit;
 
 public class PodCalibrationPanelTests : SceneTest
@@ -31,6 +32,17 @@ public class PodCalibrationPanelTests : SceneTest
         Assert.InRange(Average(summary, "Broadband"), 0, 1);
 
         Assert.Contains("Port [choice COM3 | *COM4]", Run("answer ok", "reopen", "click Continue"));
+
+        // A restart with the data folder moved, so that only the profile's file can carry it over.
+        string moved = Application.persistentDataPath + "-moved";
+        Directory.Move(Application.persistentDataPath, moved);
+        Application.persistentDataPath = moved;
+        host = new Host(Scene.Build("calibration", new string[0]));
+        Run("click Cancel", "click Continue", "wait 0.1", "type IP 127.0.0.1", "type User admin", "type Password secret",
+            "click Continue", "wait 0.1", "click Continue", "wait 2", "click Continue");
+        string restarted = Run("wait 2");
+        Assert.Equal(Average(summary, "Puretone"), Average(restarted, "Puretone"), 6);
+        Assert.Equal(Average(summary, "Narrowband"), Average(restarted, "Narrowband"), 6);
     }
 
     [Fact]

@@ -1,11 +1,14 @@
 // Toolkit replacement (BGC.Audio.Audiometry): audiometric calibration. Levels in dB HL and dB SPL
 // are converted through the headphone's RETSPL; a calibration run gathers the output RMS that gives
 // each level, by set, channel and frequency, and once finalized it is the profile that RMS values
-// are estimated from. A validation run gathers the levels measured at the estimated RMS. The
-// stand-in keeps one profile, whatever source a call names.
+// are estimated from; it is kept in calibration.json in the data folder and read from there when
+// first needed. A validation run gathers the levels measured at the estimated RMS. The stand-in
+// keeps one profile, whatever source a call names.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 
 namespace BGC.Audio.Audiometry
 {
@@ -25,7 +28,13 @@ namespace BGC.Audio.Audiometry
 
         private class Profile : Dictionary<(CalibrationSet, AudioChannel), SortedDictionary<double, SortedDictionary<double, double>>> { }
 
+        /// <summary>
+        /// One calibrated point of the profile, as the profile file holds it.
+        /// </summary>
+        private record Point(CalibrationSet Set, AudioChannel Channel, double Frequency, double LevelHL, double RMS);
+
         private static RETSPL retspl;
+        private static string profilePath;
         private static Profile profile;
         private static Profile pendingCalibration;
         private static ValidationResults pendingValidation;
@@ -36,11 +45,14 @@ namespace BGC.Audio.Audiometry
             pendingCalibration = new Profile();
         }
 
-        public static void PushCalibrationValue(double levelHL, CalibrationSet set, double frequency, AudioChannel channel, double rms)
+        public static void PushCalibrationValue(double levelHL, CalibrationSet set, double frequency, AudioChannel channel, double rms) =>
+            Add(pendingCalibration, levelHL, set, frequency, channel, rms);
+
+        private static void Add(Profile to, double levelHL, CalibrationSet set, double frequency, AudioChannel channel, double rms)
         {
-            if (!pendingCalibration.TryGetValue((set, channel), out var byFrequency))
+            if (!to.TryGetValue((set, channel), out var byFrequency))
             {
-                pendingCalibration[(set, channel)] = byFrequency = new SortedDictionary<double, SortedDictionary<double, double>>();
+                to[(set, channel)] = byFrequency = new SortedDictionary<double, SortedDictionary<double, double>>();
             }
             if (!byFrequency.TryGetValue(frequency, out var byLevel))
             {
@@ -49,18 +61,51 @@ namespace BGC.Audio.Audiometry
             byLevel[levelHL] = rms;
         }
 
+        /// <summary>
+        /// Makes the calibration the profile, and writes it to the profile file.
+        /// </summary>
         public static void FinalizeCalibrationResults()
         {
+            profilePath = ProfilePath;
             profile = pendingCalibration;
             pendingCalibration = null;
+            Directory.CreateDirectory(Path.GetDirectoryName(profilePath));
+            File.WriteAllText(profilePath, JsonSerializer.Serialize(profile.SelectMany(set => set.Value.SelectMany(frequency => frequency.Value
+                .Select(level => new Point(set.Key.Item1, set.Key.Item2, frequency.Key, level.Key, level.Value))))));
         }
 
         /// <summary>
-        /// Drops the values of a calibration that has not been finalized.
+        /// Drops the values of a calibration that has not been finalized; the profile stays.
         /// </summary>
         public static void DropCalibrationResults(Source source) => pendingCalibration = null;
 
-        public static bool HasCalibrationProfile() => profile != null;
+        public static bool HasCalibrationProfile() => CurrentProfile != null;
+
+        private static string ProfilePath => Path.Combine(UnityEngine.Application.persistentDataPath, "calibration.json");
+
+        /// <summary>
+        /// The profile of the data folder, read from its file the first time it is needed.
+        /// </summary>
+        private static Profile CurrentProfile
+        {
+            get
+            {
+                if (profilePath != ProfilePath)
+                {
+                    profilePath = ProfilePath;
+                    profile = null;
+                    if (File.Exists(profilePath))
+                    {
+                        profile = new Profile();
+                        foreach (Point point in JsonSerializer.Deserialize<Point[]>(File.ReadAllText(profilePath)))
+                        {
+                            Add(profile, point.LevelHL, point.Set, point.Frequency, point.Channel, point.RMS);
+                        }
+                    }
+                }
+                return profile;
+            }
+        }
 
         public static void InitiateValidation(RETSPL headphoneRETSPL)
         {
@@ -91,7 +136,7 @@ namespace BGC.Audio.Audiometry
         /// </summary>
         public static double EstimateRMS(Source source, CalibrationSet set, AudioChannel channel, double frequency, double levelHL)
         {
-            if (profile == null || !profile.TryGetValue((set, channel), out var byFrequency))
+            if (CurrentProfile == null || !profile.TryGetValue((set, channel), out var byFrequency))
             {
                 return Math.Pow(10, (GetLevelSPL(source, frequency, levelHL) - NOMINAL_LEVEL_SPL) / 20);
             }
