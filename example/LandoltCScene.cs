@@ -29,9 +29,7 @@ public class LandoltCScene : Scene
                 return true;
             case "set":
                 var group = words[1] == "task" ? task : typeof(LandoltCTask).GetProperty(words[1])?.GetValue(task) as PropertyGroup;
-                bool known = group != null && group.GetType().GetProperties()
-                    .Any(p => p.GetCustomAttribute<DisplayInputFieldAttribute>()?.FieldName == words[2]);
-                output.AppendLine(!known ? $"No field {words[2]} in {words[1]}"
+                output.AppendLine(group == null || !group.HasField(words[2]) ? $"No field {words[2]} in {words[1]}"
                     : group.SetField(words[2], words[3]) ? $"{words[1]}.{words[2]} = {words[3]}"
                     : $"{words[3]} is not taken for {words[1]}.{words[2]}");
                 return true;

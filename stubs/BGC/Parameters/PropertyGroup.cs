@@ -16,13 +16,10 @@ namespace BGC.Parameters
         protected PropertyGroup()
         {
             // Base classes first, so that an attribute on a derived class has the last word.
-            foreach (Type type in Lineage())
+            foreach (FieldDisplayAttribute display in Displays())
             {
-                foreach (FieldDisplayAttribute display in type.GetCustomAttributes<FieldDisplayAttribute>(false))
-                {
-                    PropertyInfo property = Field(display.FieldName);
-                    property?.SetValue(this, ToType(display.DefaultValue, property.PropertyType));
-                }
+                PropertyInfo property = Field(display.FieldName);
+                property?.SetValue(this, ToType(display.DefaultValue, property.PropertyType));
             }
             foreach (PropertyInfo property in Choices())
             {
@@ -83,8 +80,7 @@ namespace BGC.Parameters
         public bool SetField(string fieldName, string text)
         {
             PropertyInfo property = Field(fieldName);
-            FieldDisplayAttribute display = Lineage().SelectMany(t => t.GetCustomAttributes<FieldDisplayAttribute>(false))
-                .LastOrDefault(d => d.FieldName == fieldName);
+            FieldDisplayAttribute display = Displays().LastOrDefault(d => d.FieldName == fieldName);
             if (property == null || !TryRead(text, property.PropertyType, out object value) || !Allows(display, value))
             {
                 return false;
@@ -92,6 +88,8 @@ namespace BGC.Parameters
             property.SetValue(this, value);
             return true;
         }
+
+        public bool HasField(string fieldName) => Field(fieldName) != null;
 
         private bool Allows(FieldDisplayAttribute display, object value)
         {
@@ -134,6 +132,11 @@ namespace BGC.Parameters
             }
             return types;
         }
+
+        /// <summary>
+        /// The field display attributes of the group, base classes first.
+        /// </summary>
+        private IEnumerable<FieldDisplayAttribute> Displays() => Lineage().SelectMany(t => t.GetCustomAttributes<FieldDisplayAttribute>(false));
 
         private PropertyInfo Field(string fieldName) => GetType().GetProperties()
             .FirstOrDefault(p => p.GetCustomAttribute<DisplayInputFieldAttribute>()?.FieldName == fieldName);

@@ -136,7 +136,7 @@ namespace BGC.Audio.Audiometry
         /// </summary>
         public static double EstimateRMS(Source source, CalibrationSet set, AudioChannel channel, double frequency, double levelHL)
         {
-            if (CurrentProfile == null || !profile.TryGetValue((set, channel), out var byFrequency))
+            if (CurrentProfile?.TryGetValue((set, channel), out var byFrequency) != true)
             {
                 return Math.Pow(10, (GetLevelSPL(source, frequency, levelHL) - NOMINAL_LEVEL_SPL) / 20);
             }
