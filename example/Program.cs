@@ -24,9 +24,10 @@ public static class Program
             {
                 output = host.Execute(line);
             }
-            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException
+                || e is IndexOutOfRangeException)
             {
-                // The command's words can't be read: say so, and read the next command.
+                // The command's words can't be read, or one is missing: say so, and read the next command.
                 output = $"Error: {e.Message}{Environment.NewLine}{host.Screen()}";
             }
             if (output == null)
