@@ -340,8 +340,8 @@ public class PodCalibrationPanel : SubFrame {
 
     /// <summary>
     /// In Ready this button acts as "Validate" and starts the same connection flow with
-    /// fullCalibration false. In the connection and calibration phases it asks for confirmation,
-    /// then routes to DisplayError, which drops partial results.
+    /// fullCalibration false. In the connection, calibration and validation phases it asks for
+    /// confirmation, then routes to DisplayError, which drops partial results.
     /// </summary>
     private void CancelButtonPressed() {
         switch(phase) {
@@ -358,6 +358,10 @@ public class PodCalibrationPanel : SubFrame {
             case Phase.CalibrateLeft:
             case Phase.CalibrationSetupRight:
             case Phase.CalibrateRight:
+            case Phase.ValidationSetupLeft:
+            case Phase.ValidateLeft:
+            case Phase.ValidationSetupRight:
+            case Phase.ValidateRight:
                 // The callback runs later. If the user confirms, DisplayError overrides whatever
                 // phase a measurement has queued.
                 ModalDialog.ShowSimpleModal(ModalDialog.Mode.WARN, "Cancel Calibration?", "Are you sure you want to cancel the current calibration procedure?", response => {
@@ -398,8 +402,9 @@ public class PodCalibrationPanel : SubFrame {
         var comPort = comPorts[comPortDropdown.value];
         // The Pod serial link is opened at 19200 baud.
         completed = await PodManager.Initialize(comPort, 19200);
-        // A cancel during the await counts as failure, even if the connection itself succeeded.
-        if(!completed || calibrationCancellationSource.IsCancellationRequested) {
+        // A cancel during the await counts as failure, even if the connection itself succeeded;
+        // so does a source that a timeout or a cancel has already cleared.
+        if(!completed || (calibrationCancellationSource?.IsCancellationRequested ?? true)) {
             errorText = "Failed to connect to Pod";
             newPhase = Phase.DisplayError;
         }
@@ -413,7 +418,7 @@ public class PodCalibrationPanel : SubFrame {
     private async void ConnectSLM() {
         completed = false;
         completed = await soundLevelMeter.Connect(slmChannelDropdown.options[slmChannelDropdown.value].text, calibrationCancellationSource.Token);
-        if(!completed || calibrationCancellationSource.IsCancellationRequested) {
+        if(!completed || (calibrationCancellationSource?.IsCancellationRequested ?? true)) {
             errorText = "Failed to connect to SLM";
             newPhase = Phase.DisplayError;
         }

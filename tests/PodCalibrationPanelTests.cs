@@ -102,5 +102,12 @@ public class PodCalibrationPanelTests : SceneTest
         Run("click Cancel");
         Assert.Contains("Calibration Error: Calibration Canceled", Run("answer yes"));
         Assert.Equal(hadProfile, AudiometricCalibration.HasCalibrationProfile());
+
+        // A validation run, which needs a finished calibration, can be cancelled as well.
+        Run("click Continue");
+        ConnectSLM("127.0.0.1");
+        Run("click Continue", "wait 40", "click Continue", "wait 40", "answer ok");
+        Run("click Cancel", "click Continue", "wait 0.1", "click Continue", "wait 0.1", "click Continue", "wait 0.5", "click Cancel");
+        Assert.Contains("Calibration Error: Calibration Canceled", Run("answer yes"));
     }
 }
