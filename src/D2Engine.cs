@@ -333,7 +333,7 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
         // a new target and sets the highlight afresh, even if the same glyph was highlighted
         // before.
         highlightedLetters[eventData.pointerId] = null;
-        HighlightLetter(eventData.pointerId);
+        HighlightLetter(eventData.pointerId, eventData.position);
         
         if (InPracticeState)
         {
@@ -357,7 +357,7 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
             highlightedLetters[eventData.pointerId].GetComponent<D2Button>().Highlighted = false;
     }
     
-    public void HighlightLetter(int id)
+    public void HighlightLetter(int id, Vector2 position)
     {
         PointerEventData eventData = new PointerEventData(null);
         Vector3[] corners = new Vector3[4];
@@ -365,10 +365,9 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
         {
             D2Buttons[0][0].GetComponent<RectTransform>().GetWorldCorners(corners);
         }  
-        // The hit test uses Input.mousePosition rather than the event's own position, so with
-        // several pointers the glyph found is the one under the mouse position, not necessarily
-        // under the pointer that raised the click.
-        Vector2 loc = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+        // The hit test uses the position of the pointer that raised the click, so with several
+        // pointers the glyph found is the one under that pointer.
+        Vector2 loc = position;
         eventData.position = loc;
         
         // Get all UI objects under this pointer.
