@@ -46,8 +46,8 @@ public class LetterNumberSpanStats : MonoBehaviour
     /// Displays instructions related to the stage of the task.
     /// </summary>
     /// <param name="stage">The stage.</param>
-    /// <param name="rememdial">Whether the remedial practice text is prepended.</param>
-    public void DisplayInstructions(LetterNumberSpanEngine.Stage stage, bool rememdial)
+    /// <param name="remedial">Whether the remedial practice text is prepended.</param>
+    public void DisplayInstructions(LetterNumberSpanEngine.Stage stage, bool remedial)
     {
         switch (stage)
         {
@@ -61,7 +61,7 @@ public class LetterNumberSpanStats : MonoBehaviour
             case LetterNumberSpanEngine.Stage.Practice:
                 statsTitleField.text = configuration.PracticeTitleField;
                 var remedialText = "";
-                if(rememdial)
+                if(remedial)
                 {
                     remedialText = configuration.PracticeRemedialTextField;
                 }
