@@ -367,8 +367,7 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
         }  
         // The hit test uses the position of the pointer that raised the click, so with several
         // pointers the glyph found is the one under that pointer.
-        Vector2 loc = position;
-        eventData.position = loc;
+        eventData.position = position;
         
         // Get all UI objects under this pointer.
         GameObject validTarget = null;
