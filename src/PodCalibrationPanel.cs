@@ -1133,7 +1133,6 @@ public class PodCalibrationPanel : SubFrame {
     /// gets an average only.
     /// </summary>
     private void HandleValidationResults(ValidationResults validationResults) {
-        string userString = "";
         string avgPureToneString = "";
         string avgNarrowbandString = "";
         string avgBroadbandString = "";
